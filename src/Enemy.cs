@@ -34,7 +34,7 @@ public class Enemy : MonoBehaviour
         
         Vector3 temp = new Vector3(path[0].x, 0, path[0].y);
         transform.LookAt(temp);
-        transform.Translate(transform.forward * Time.deltaTime * speed);
+        transform.Translate(Vector3.forward * Time.deltaTime * speed);
         if (Vector3.Distance(transform.position, temp) < 0.1f)
         {
             currentnode = path[0];

@@ -244,6 +244,8 @@ public class GameManager : MonoBehaviour
             int r = Random.Range(1, 19);
             int c = Random.Range(1, 11);
             Node n = nodes[r, c];
+            // A cell that already holds an obstacle is drawn again, so each obstacle has a cell of its own.
+            if (!n.canwalk) continue;
             n.canwalk = false;
             if (CheckEnemiesPaths(n))
             {

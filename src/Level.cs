@@ -39,23 +39,16 @@ public class Level
                     "#####################";
                 break;
             case 2:
-                break;
             case 3:
-                break;
             case 4:
-                break;
             case 5:
-                break;
             case 6:
-                break;
             case 7:
-                break;
             case 8:
-                break;
             case 9:
-                break;
             case 10:
-                break;
+                // Levels 2 to 10 have no layout of their own yet and use level 1's open board.
+                goto case 1;
         }
     }
 }
