@@ -44,6 +44,8 @@ public class Enemy : MonoBehaviour
 
     public void DealDamage(float amount)
     {
+        // A dead enemy stays until the end of the frame; a later hit in that frame must not pay again.
+        if (health <= 0) return;
         // Every hit adds extradamage * extradamagedelta on top of the bullet's own damage.
         health -= amount + ValberixGames.extradamage * ValberixGames.extradamagedelta;
         if (health <= 0)
@@ -55,10 +57,11 @@ public class Enemy : MonoBehaviour
     void Die()
     {
         ValberixGames.money += money;
+        // Destroy only takes effect at the end of the frame, so the enemies killed in this frame,
+        // this one included, drop their tag at once: a length of 0 means none is left alive.
+        gameObject.tag = "Untagged";
         GameObject[] e = GameObject.FindGameObjectsWithTag("Enemy");
-        // A length of 1 means this is the last enemy alive, because Destroy only takes effect at
-        // the end of the frame.
-        if (e.Length == 1 && ValberixGames.currentwave == 100)
+        if (e.Length == 0 && ValberixGames.currentwave == 100)
         {
             GameObject.Find("GameManager").GetComponent<GameManager>().FinishLevel();
         }

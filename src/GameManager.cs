@@ -643,10 +643,7 @@ public class GameManager : MonoBehaviour
                 float tentativeGScore = gScore[current] + 1;
                 if (tentativeGScore < gScore[neighbor])
                 {
-                    if (!cameFrom.ContainsKey(neighbor))
-                    {
-                        cameFrom.Add(neighbor, current);
-                    }
+                    cameFrom[neighbor] = current;
                     gScore[neighbor] = tentativeGScore;
                     fScore[neighbor] = gScore[neighbor] + HeuristicCostEstimate(neighbor, goal);
                 }

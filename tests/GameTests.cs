@@ -330,11 +330,12 @@ public class GameTests
         Run("wait 5.1");
         ValberixGames.currentwave = 100;
         GameObject[] e = Enemies();
-        foreach (GameObject g in e)
+        for (int i = 0; i < e.Length; i++)
         {
             Assert.False(Active("LevelEnd"));
-            g.GetComponent<Enemy>().DealDamage(1000);
-            Run("wait 0.02");
+            e[i].GetComponent<Enemy>().DealDamage(1000);
+            // The last two die in the same frame.
+            if (i != e.Length - 2) Run("wait 0.02");
         }
         Assert.True(Active("LevelEnd"));
         Assert.False(Active("Running"));
