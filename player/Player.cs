@@ -120,7 +120,7 @@ public static class Player
     // a to k the towers t1_1 to t4_3, @ an enemy, + a highlighted free cell.
     private static string Board()
     {
-        string layout = new Level(ValberixGames.currentlevel).s;
+        string layout = new Level(ValberixGames.currentlevel).layout;
         if (GameObject.Find("GameManager") == null) return "";
         if (GameObject.Find("Node 0-0") == null || layout == null) return "no board\n";
         char[,] cells = new char[20, 12];

@@ -69,7 +69,7 @@ public class GameManager : MonoBehaviour
                 nodes[i, j] = new Node(i, j);
                 // '#' blocks a cell, '>' marks the spawn and 'E' the exit. Any other character
                 // leaves the cell walkable.
-                switch (level.s[c])
+                switch (level.layout[c])
                 {
                     case '#':
                         nodes[i, j].canwalk = false;
