@@ -241,9 +241,9 @@ public class GameManager : MonoBehaviour
         int max = Random.Range(10, 20);
         while (numberofobs < max)
         {
-            int r = Random.Range(1, 19);
-            int c = Random.Range(1, 11);
-            Node n = nodes[r, c];
+            int x = Random.Range(1, 19);
+            int y = Random.Range(1, 11);
+            Node n = nodes[x, y];
             // A cell that already holds an obstacle is drawn again, so each obstacle has a cell of its own.
             if (!n.canwalk) continue;
             n.canwalk = false;
@@ -253,10 +253,10 @@ public class GameManager : MonoBehaviour
             }
             else
             {
-                n.placedobject = Instantiate(obsPrefabs[Random.Range(0, obsPrefabs.Length)], new Vector3(r, 0, c), Quaternion.identity);
+                n.placedobject = Instantiate(obsPrefabs[Random.Range(0, obsPrefabs.Length)], new Vector3(x, 0, y), Quaternion.identity);
                 // Adds 0, 1 or 2 quarter turns for variety.
-                int temp = Random.Range(0, 3);
-                for (int i = 0; i < temp; i++)
+                int turns = Random.Range(0, 3);
+                for (int i = 0; i < turns; i++)
                 {
                     n.placedobject.transform.Rotate(0, 90, 0);
                 }
