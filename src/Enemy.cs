@@ -32,10 +32,10 @@ public class Enemy : MonoBehaviour
 
         if (path.Count == 0) return;
         
-        Vector3 temp = new Vector3(path[0].x, 0, path[0].y);
-        transform.LookAt(temp);
+        Vector3 target = new Vector3(path[0].x, 0, path[0].y);
+        transform.LookAt(target);
         transform.Translate(Vector3.forward * Time.deltaTime * speed);
-        if (Vector3.Distance(transform.position, temp) < 0.1f)
+        if (Vector3.Distance(transform.position, target) < 0.1f)
         {
             currentnode = path[0];
             path.RemoveAt(0);
