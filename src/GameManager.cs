@@ -543,8 +543,7 @@ public class GameManager : MonoBehaviour
         GameObject[] e = GameObject.FindGameObjectsWithTag("Enemy");
         for (int i = 0; i < e.Length; i++)
         {
-            Enemy en = e[i].GetComponent<Enemy>();
-            if (en.GetComponent<Collider>().bounds.Intersects(nodesGOs[n.x, n.y].GetComponentInChildren<Collider>().bounds))
+            if (e[i].GetComponent<Collider>().bounds.Intersects(nodesGOs[n.x, n.y].GetComponentInChildren<Collider>().bounds))
             {
                 return true;
             }
